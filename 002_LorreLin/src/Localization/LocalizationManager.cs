@@ -77,7 +77,7 @@ namespace LorreLin.Localization
         {
             // Until the int under this key is 1, the language is forced to English and English is
             // written back.
-            bool hasCompletedFirstRun = PlayerPrefs.GetInt("SB_HasCompletedFirstRun", 0) == 1;
+            bool hasCompletedFirstRun = PlayerPrefs.GetInt("SB_FirstRunCompleted", 0) == 1;
             if (!hasCompletedFirstRun)
             {
                 currentLanguage = Language.English;

@@ -52,6 +52,8 @@ namespace UnityEngine
         public static T FindFirstObjectByType<T>() where T : Object => FindAnyObjectByType<T>();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object =>
             FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
+        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive) where T : Object =>
+            FindObjectsByType<T>(findObjectsInactive, FindObjectsSortMode.None);
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object =>
             s_Live.OfType<T>().Where(o => Found(o, findObjectsInactive)).ToArray();
 

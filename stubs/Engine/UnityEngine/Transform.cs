@@ -44,6 +44,13 @@ namespace UnityEngine
         public int childCount => m_Children.Count;
         public Transform GetChild(int index) => m_Children[index];
         public int GetSiblingIndex() => m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this);
+
+        public void SetSiblingIndex(int index)
+        {
+            if (m_Parent == null) return;
+            m_Parent.m_Children.Remove(this);
+            m_Parent.m_Children.Insert(Mathf.Clamp(index, 0, m_Parent.m_Children.Count), this);
+        }
         public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
 
         public Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; hasChanged = true; } }
