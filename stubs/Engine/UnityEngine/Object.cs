@@ -111,7 +111,7 @@ namespace UnityEngine
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => m_ActiveSelf;
-        public bool activeInHierarchy => !m_Destroyed && m_ActiveSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => !m_Destroyed && m_ActiveSelf && (transform?.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value)
         {
