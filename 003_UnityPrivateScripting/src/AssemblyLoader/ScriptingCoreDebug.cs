@@ -23,7 +23,7 @@ namespace Unity.Private.Scripting.AssemblyLoader
 
         public void LogWarning(string message)
         {
-            NativeSupport.Logging.Log(message);
+            NativeSupport.Logging.LogWarning(message);
         }
 
         /// <summary>

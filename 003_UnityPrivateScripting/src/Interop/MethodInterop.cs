@@ -12,6 +12,7 @@ using Unity.Scripting.GeneratorApi;
 using System.Runtime.InteropServices;
 using System.Diagnostics.CodeAnalysis;
 using Unity.Scripting;
+using NativeSupport = Unity.Scripting.LowLevel;
 using System.Reflection;
 using System;
 using static Unity.Private.Scripting.KnownCoreTypeIndices;

@@ -11,6 +11,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using System.Diagnostics.CodeAnalysis;
 using Unity.Scripting;
+using NativeSupport = Unity.Scripting.LowLevel;
 using System.Reflection;
 using System;
 using static Unity.Private.Scripting.KnownCoreTypeIndices;

@@ -9,6 +9,7 @@
 using Unity.Scripting.GeneratorApi;
 using System.Runtime.InteropServices;
 using Unity.Scripting;
+using NativeSupport = Unity.Scripting.LowLevel;
 using System;
 using static Unity.Private.Scripting.KnownCoreTypeIndices;
 using nint = System.IntPtr;
