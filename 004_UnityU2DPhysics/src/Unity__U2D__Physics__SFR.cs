@@ -16,6 +16,12 @@ using UnityEngine.Serialization;
 
 internal static partial class Unity__U2D__Physics__SFR
 {
+    // Called at the end of Register; nothing in the part says what they do, so they have no body.
+    static partial void FIcx7();
+    static partial void FI9Hu();
+    static partial void FLnvX();
+    static partial void FLizC();
+
     /// <summary>
     /// Factory for PhysicsAreaDefinition. It takes no arguments and builds the object with the
     /// parameterless constructor, so the type must keep an accessible one or this line stops

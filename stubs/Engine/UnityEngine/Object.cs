@@ -25,6 +25,7 @@ namespace UnityEngine
         public string name { get; set; }
         public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => m_InstanceID;
+        public EntityId GetEntityId() => new EntityId(m_InstanceID);
 
         public static void Destroy(Object obj) => DestroyImmediate(obj);
         public static void Destroy(Object obj, float t) => DestroyImmediate(obj);
