@@ -15,7 +15,7 @@ namespace Unity.Private.Scripting.AssemblyLoader
 {
     internal class UnityAssemblyLoadContextWrapper
     {
-        public static readonly UnityAssemblyLoadContextWrapper Default = new(AssemblyLoadContext.Default, Array.Empty<UnityAssemblyLoadContextWrapper>());
+        public static readonly UnityAssemblyLoadContextWrapper Default = new(null, AssemblyLoadContext.Default, Array.Empty<UnityAssemblyLoadContextWrapper>());
 
         /// <summary>
         /// Collectible, so that Unload lets the collector free the user assemblies once nothing
@@ -51,19 +51,18 @@ namespace Unity.Private.Scripting.AssemblyLoader
         public event Func<AssemblyName, Assembly> AssemblyResolve;
 
         public UnityAssemblyLoadContextWrapper(string name, params UnityAssemblyLoadContextWrapper[] parentContexts)
-            : this(null, parentContexts)
+            : this(name, null, parentContexts)
         {
-            UnderlyingAssemblyLoadContext = new UnityAssemblyLoadContext(name, this);
-            UnderlyingAssemblyLoadContext.Resolving += (_, assemblyName) => OnAssemblyResolve(assemblyName);
         }
 
-        UnityAssemblyLoadContextWrapper(AssemblyLoadContext underlying, UnityAssemblyLoadContextWrapper[] parentContexts)
+        /// <summary>
+        /// With no underlying context given, the wrapper makes its own collectible one.
+        /// </summary>
+        UnityAssemblyLoadContextWrapper(string name, AssemblyLoadContext underlying, UnityAssemblyLoadContextWrapper[] parentContexts)
         {
             _parentContexts = parentContexts;
-            if (underlying == null)
-                return;
-            UnderlyingAssemblyLoadContext = underlying;
-            underlying.Resolving += (_, assemblyName) => OnAssemblyResolve(assemblyName);
+            UnderlyingAssemblyLoadContext = underlying ?? new UnityAssemblyLoadContext(name, this);
+            UnderlyingAssemblyLoadContext.Resolving += (_, assemblyName) => OnAssemblyResolve(assemblyName);
         }
 
         /// <summary>

@@ -18,7 +18,6 @@ namespace Unity.Collections
         internal T[] m_Items;
 
         public NativeArray(int length, Allocator allocator, NativeArrayOptions options = NativeArrayOptions.ClearMemory) { m_Items = new T[length]; }
-        public NativeArray(T[] items, Allocator allocator) { m_Items = (T[])items.Clone(); }
 
         public int Length => m_Items?.Length ?? 0;
         public bool IsCreated => m_Items != null;
@@ -34,7 +33,6 @@ namespace Unity.Collections
         List<T> m_Items;
 
         public NativeList(Allocator allocator) { m_Items = new List<T>(); }
-        public NativeList(int capacity, Allocator allocator) { m_Items = new List<T>(capacity); }
 
         public int Length => m_Items?.Count ?? 0;
         public bool IsCreated => m_Items != null;
@@ -43,7 +41,6 @@ namespace Unity.Collections
         public void AddRange(NativeArray<T> items) => m_Items.AddRange(items.m_Items);
         public void Clear() => m_Items.Clear();
         public NativeArray<T> AsArray() => new NativeArray<T> { m_Items = m_Items.ToArray() };
-        public T[] ToArray() => m_Items.ToArray();
         public void Dispose() => m_Items = null;
         public IEnumerator<T> GetEnumerator() => m_Items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -84,11 +81,8 @@ namespace Unity.Profiling
 
 namespace Unity.Mathematics
 {
-    public static class math
-    {
-        public static float max(float x, float y) => Math.Max(x, y);
-        public static float min(float x, float y) => Math.Min(x, y);
-    }
+    /// <summary>Imported by two areas; no member of it is called.</summary>
+    public static class math { }
 }
 
 namespace Unity.Jobs

@@ -5,7 +5,6 @@
 // receives a UTF-8 copy of the text.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Runtime.InteropServices;
 
 namespace Unity.Scripting
@@ -30,21 +29,17 @@ namespace Unity.Scripting
             }
 
             /// <summary>
-            /// Each pointer is a weak GCHandle to a load context; one whose target is still alive
-            /// is reported, and the result tells whether any was.
+            /// Each pointer is a weak GCHandle to a load context; the result tells whether any of
+            /// them is still alive. The caller names the leaked contexts in its own warning.
             /// </summary>
             public static bool RunAssemblyLoadContextLeakDetection(List<IntPtr> assemblyLoadContextWeakHandles)
             {
-                var leaked = false;
                 foreach (var pointer in assemblyLoadContextWeakHandles)
                 {
-                    if (GCHandle.FromIntPtr(pointer).Target is System.Runtime.Loader.AssemblyLoadContext context)
-                    {
-                        leaked = true;
-                        Logging.LogError($"Leak detection: the AssemblyLoadContext '{context.Name}' is still alive after it was unloaded");
-                    }
+                    if (GCHandle.FromIntPtr(pointer).Target != null)
+                        return true;
                 }
-                return leaked;
+                return false;
             }
         }
 
@@ -108,22 +103,12 @@ namespace Unity.Scripting
 namespace Unity.Scripting.Profiling
 {
     /// <summary>
-    /// A named profiler sample; with no profiler attached it keeps the total time spent in it.
+    /// A named profiler sample; with no profiler attached its scope does nothing.
     /// </summary>
-    public sealed class ProfilerMarker
+    public readonly struct ProfilerMarker
     {
-        public ProfilerMarker(string name) => Name = name;
-        public string Name { get; }
-        public TimeSpan Elapsed { get; private set; }
-
-        public AutoScope Auto() => new AutoScope(this);
-
-        public readonly struct AutoScope : IDisposable
-        {
-            readonly ProfilerMarker _marker;
-            readonly long _start;
-            internal AutoScope(ProfilerMarker marker) { _marker = marker; _start = Stopwatch.GetTimestamp(); }
-            public void Dispose() => _marker.Elapsed += Stopwatch.GetElapsedTime(_start);
-        }
+        public ProfilerMarker(string name) { }
+        public AutoScope Auto() => default;
+        public readonly struct AutoScope : IDisposable { public void Dispose() { } }
     }
 }

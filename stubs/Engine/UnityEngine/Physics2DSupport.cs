@@ -37,8 +37,6 @@ namespace UnityEngine
         public static void RegisterType(RuntimeTypeHandle type, string key, int flags) =>
             s_Types[key] = (Type.GetTypeFromHandle(type), IntPtr.Zero);
 
-        public static Type GetType(string key) => s_Types.TryGetValue(key, out var entry) ? entry.type : null;
-
         /// <summary>Calls the factory registered under key; a key registered without one gives null.</summary>
         public static object CreateInstance(string key) =>
             s_Types.TryGetValue(key, out var entry) && entry.factory != IntPtr.Zero ? ((delegate*<object>)entry.factory)() : null;
