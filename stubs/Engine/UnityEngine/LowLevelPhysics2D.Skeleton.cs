@@ -1,6 +1,8 @@
+// Stand-in for the engine's 2D physics API (UnityEngine.LowLevelPhysics2D): the type shells, nested
+// enums, events and callback interfaces; the members live in the other LowLevelPhysics2D.*.cs files.
 namespace UnityEngine.LowLevelPhysics2D
 {
-    public partial struct PhysicsWorld { public enum TransformPlane { XY, CarrierYZ, Hybrid } public enum TransformWriteMode { NoTransformWrite, SynchronizeTransformInterpolated } public enum TransformChangeReason { CustomSpace, Rotation, Scale, Translation, WorldChanged } public struct PhysicsGroup {} }
+    public partial struct PhysicsWorld { public enum TransformPlane { XY, CarrierYZ, Hybrid } public enum TransformWriteMode { NoTransformWrite, SynchronizeTransformInterpolated } public enum TransformChangeReason { CustomSpace, Rotation, Scale, Translation, WorldChanged } public struct PhysicsGroup {} public struct TransformPlaneCustom { public Matrix4x4 fromCustom; } }
     public partial struct PhysicsWorldDefinition {}
     public partial struct PhysicsBody {}
     public partial struct PhysicsBodyDefinition {}
