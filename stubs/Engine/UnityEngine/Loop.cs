@@ -157,12 +157,13 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>One fixed step: Start for new behaviours, then FixedUpdate.</summary>
+        /// <summary>One fixed step: Start for new behaviours, FixedUpdate, then the physics worlds' step.</summary>
         public static void FixedStep()
         {
             RunStarts();
             Time.fixedTime += Time.fixedDeltaTime;
             Send("FixedUpdate");
+            LowLevelPhysics2D.PhysicsWorld.SimulateAll(Time.fixedDeltaTime);
         }
 
         /// <summary>One frame: Start for new behaviours, Update, the coroutines, then LateUpdate.</summary>

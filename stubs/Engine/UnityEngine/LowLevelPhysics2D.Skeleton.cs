@@ -2,16 +2,15 @@
 // enums, events and callback interfaces; the members live in the other LowLevelPhysics2D.*.cs files.
 namespace UnityEngine.LowLevelPhysics2D
 {
-    public partial struct PhysicsWorld { public enum TransformPlane { XY, CarrierYZ, Hybrid } public enum TransformWriteMode { NoTransformWrite, SynchronizeTransformInterpolated } public enum TransformChangeReason { CustomSpace, Rotation, Scale, Translation, WorldChanged } public struct PhysicsGroup {} public struct TransformPlaneCustom { public Matrix4x4 fromCustom; } }
+    public partial struct PhysicsWorld { public enum TransformPlane { XY, CarrierYZ, Hybrid } public enum TransformWriteMode { NoTransformWrite, SynchronizeTransformInterpolated } public struct TransformPlaneCustom { public Matrix4x4 fromCustom; } }
     public partial struct PhysicsWorldDefinition {}
     public partial struct PhysicsBody {}
     public partial struct PhysicsBodyDefinition {}
-    public partial struct PhysicsShape { public enum ShapeType { Circle, Capsule, Segment, ChainSegment, Polygon } public struct ShapeProxy {} public struct ContactFilter {} public struct SurfaceMaterial {} }
+    public partial struct PhysicsShape { public enum ShapeType { Circle, Capsule, Segment, ChainSegment, Polygon } }
     public partial struct PhysicsShapeDefinition {}
     public partial struct PhysicsTransform {}
     public partial struct PhysicsRotate {}
-    public partial struct PhysicsUserData {}
-    public static partial class PhysicsEvents { public delegate void PostSimulateEventHandler(PhysicsWorld world, float deltaTime); public delegate void WorldTransformPlaneChangeEventHandler(PhysicsWorld world, PhysicsWorld.TransformPlane oldPlane, PhysicsWorld.TransformPlane newPlane); public static event PostSimulateEventHandler PostSimulate; public static event WorldTransformPlaneChangeEventHandler WorldTransformPlaneChange; public struct BodyUpdateEvent {} public struct ContactBeginEvent {} public struct ContactEndEvent {} public struct TriggerBeginEvent {} public struct TriggerEndEvent {} public struct JointThresholdEvent {} public enum JointEvent { Threshold } public struct TransformChangeEvent { public enum ChangeReason { Hierarchy } } }
+    public static partial class PhysicsEvents { public delegate void PostSimulateEventHandler(PhysicsWorld world, float deltaTime); public delegate void WorldTransformPlaneChangeEventHandler(PhysicsWorld world, PhysicsWorld.TransformPlane oldPlane, PhysicsWorld.TransformPlane newPlane); public static event PostSimulateEventHandler PostSimulate; public static event WorldTransformPlaneChangeEventHandler WorldTransformPlaneChange; public enum JointEvent { Threshold } }
     public static partial class PhysicsCallbacks
     {
         public interface IBodyUpdateCallback { void OnBodyUpdate2D(PhysicsEvents.BodyUpdateEvent bodyUpdateEvent); }
