@@ -138,7 +138,7 @@ namespace Unity.U2D.Physics
             {
                 NativeArray<PolygonGeometry> polygons = default;
                 var contours = GetContourGroup(sprite);
-                // Receives the rejected count from CreateHulls; the using block disposes it after
+                // Receives the rejected count from CreatePolygons; the using block disposes it after
                 // the value is read.
                 var rejectedCount = new NativeReference<int>(0, Allocator.TempJob);
                 using (rejectedCount)
@@ -149,7 +149,8 @@ namespace Unity.U2D.Physics
                     {
                         // Persistent allocation because the array outlives this call and stays
                         // owned by the cache until Invalidate or ClearAll.
-                        polygons = contours.CreateHulls(PhysicsTransform.identity, true, maxPolygonVertices, useDelaunay, rejectedCount, Allocator.Persistent);
+                        polygons = contours.CreatePolygons(PhysicsTransform.identity, maxPolygonVertices, useDelaunay, out var rejected, Allocator.Persistent);
+                        rejectedCount.Value = rejected;
                     }
 
                     rejectedGeometryCount = rejectedCount.Value;

@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using UnityEngine;
 
 namespace Unity.Collections
@@ -23,6 +24,9 @@ namespace Unity.Collections
         public bool IsCreated => m_Items != null;
         public T this[int index] { get => m_Items[index]; set => m_Items[index] = value; }
         public T[] ToArray() => (T[])m_Items.Clone();
+        public Span<T> AsSpan() => m_Items;
+        public ReadOnlySpan<T> AsReadOnlySpan() => m_Items;
+        public static implicit operator Span<T>(NativeArray<T> array) => array.m_Items;
         public void Dispose() => m_Items = null;
         public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)(m_Items ?? Array.Empty<T>())).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -36,11 +40,14 @@ namespace Unity.Collections
 
         public int Length => m_Items?.Count ?? 0;
         public bool IsCreated => m_Items != null;
+        public bool IsEmpty => Length == 0;
         public T this[int index] { get => m_Items[index]; set => m_Items[index] = value; }
         public void Add(T item) => m_Items.Add(item);
         public void AddRange(NativeArray<T> items) => m_Items.AddRange(items.m_Items);
         public void Clear() => m_Items.Clear();
         public NativeArray<T> AsArray() => new NativeArray<T> { m_Items = m_Items.ToArray() };
+        public ReadOnlySpan<T> AsReadOnlySpan() => CollectionsMarshal.AsSpan(m_Items);
+        public NativeArray<T> ToArray(Allocator allocator) => new NativeArray<T> { m_Items = m_Items.ToArray() };
         public void Dispose() => m_Items = null;
         public IEnumerator<T> GetEnumerator() => m_Items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -285,6 +285,18 @@ namespace UnityEngine
 
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) => Translate(pos) * Rotate(q) * Scale(s);
 
+        /// <summary>True when the matrix is finite, affine, free of shear and scales no axis to zero.</summary>
+        public bool ValidTRS()
+        {
+            for (int i = 0; i < 16; i++) if (!float.IsFinite(this[i])) return false;
+            if (m30 != 0f || m31 != 0f || m32 != 0f || m33 != 1f) return false;
+            Vector3 c0 = GetColumn(0), c1 = GetColumn(1), c2 = GetColumn(2);
+            if (c0.sqrMagnitude < 1e-12f || c1.sqrMagnitude < 1e-12f || c2.sqrMagnitude < 1e-12f) return false;
+            return MathF.Abs(Vector3.Dot(c0.normalized, c1.normalized)) < 1e-4f
+                && MathF.Abs(Vector3.Dot(c0.normalized, c2.normalized)) < 1e-4f
+                && MathF.Abs(Vector3.Dot(c1.normalized, c2.normalized)) < 1e-4f;
+        }
+
         public Vector3 lossyScale => new Vector3(((Vector3)GetColumn(0)).magnitude, ((Vector3)GetColumn(1)).magnitude, ((Vector3)GetColumn(2)).magnitude);
 
         public Quaternion rotation
