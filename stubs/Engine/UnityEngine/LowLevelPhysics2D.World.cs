@@ -81,7 +81,7 @@ namespace UnityEngine.LowLevelPhysics2D
 
         public PhysicsUserData userData { get => data.userData; set => data.userData = value; }
         public TransformPlane transformPlane => data.definition.transformPlane;
-        public TransformPlaneCustom transformPlaneCustom => new TransformPlaneCustom { fromCustom = Matrix4x4.identity };
+        public TransformPlaneCustom transformPlaneCustom => new TransformPlaneCustom { fromCustom = new Matrix4x4 { m02 = 1f, m11 = 1f, m20 = 1f, m33 = 1f } };
         public TransformWriteMode transformWriteMode => data.definition.transformWriteMode;
 
         public int SetOwner(object owner) => data.ownerKey = CreateOwnerKey(owner);
