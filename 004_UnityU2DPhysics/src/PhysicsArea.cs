@@ -905,6 +905,7 @@ namespace Unity.U2D.Physics
 
         private void OnAssetChanged()
         {
+            RequestRebuild();
         }
 
         /// <summary>

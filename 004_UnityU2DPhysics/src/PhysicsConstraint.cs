@@ -816,6 +816,7 @@ namespace Unity.U2D.Physics
 
         private void OnAssetChanged()
         {
+            ApplyDefinition();
         }
 
         void PhysicsCallbacks.IJointThresholdCallback.OnJointThreshold2D(PhysicsEvents.JointThresholdEvent thresholdEvent)

@@ -387,6 +387,7 @@ namespace Unity.U2D.Physics
 
         void OnAssetChanged()
         {
+            ApplyDefinition();
         }
 
         void PhysicsCallbacks.ITransformChangedCallback.OnTransformChanged(PhysicsEvents.TransformChangeEvent transformChangeEvent)

@@ -1,0 +1,4 @@
+static partial class Program
+{
+    static void RunAreas() { }
+}
