@@ -103,11 +103,11 @@ namespace Unity.Private.Scripting.Interop
         /// </summary>
         private static T GetInstanceFromIntPtr<T>(string argumentName, nint gcHandleIntPtr)
         {
-            if (gcHandleIntPtr == nint.Zero) throw new ArgumentNullException(argumentName, $"GcHandle IntPtr is zero, expected a valid GcHandle to a {nameof(T)}");
+            if (gcHandleIntPtr == nint.Zero) throw new ArgumentNullException(argumentName, $"GcHandle IntPtr is zero, expected a valid GcHandle to a {typeof(T).Name}");
 
             var handle = GCHandle.FromIntPtr(gcHandleIntPtr);
-            if (handle.Target == null) throw new ArgumentNullException(argumentName, $"GcHandle Target is null, expected instance of {nameof(T)}");
-            if (handle.Target is not T instance) throw new ArgumentException($"GcHandle IntPtr was not a valid GcHandle to an {nameof(T)} instead was {handle.Target.GetType().FullName}", argumentName);
+            if (handle.Target == null) throw new ArgumentNullException(argumentName, $"GcHandle Target is null, expected instance of {typeof(T).Name}");
+            if (handle.Target is not T instance) throw new ArgumentException($"GcHandle IntPtr was not a valid GcHandle to an {typeof(T).Name} instead was {handle.Target.GetType().FullName}", argumentName);
 
             return instance;
         }
