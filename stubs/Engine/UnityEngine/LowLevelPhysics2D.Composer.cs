@@ -135,7 +135,7 @@ namespace UnityEngine.LowLevelPhysics2D
         static ClipType ClipTypeOf(Operation operation) => operation switch
         {
             Operation.Merge => ClipType.Union,
-            _ => throw new ArgumentOutOfRangeException(nameof(operation), operation, null),
+            _ => ClipType.Difference,
         };
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace UnityEngine.LowLevelPhysics2D
         public interface IJointThresholdCallback { void OnJointThreshold2D(PhysicsEvents.JointThresholdEvent thresholdEvent); }
         public interface ITransformChangedCallback { void OnTransformChanged(PhysicsEvents.TransformChangeEvent transformChangeEvent); }
     }
-    public partial struct PhysicsComposer { public enum Operation { Merge } }
+    public partial struct PhysicsComposer { public enum Operation { Merge, Subtract } }
     public static partial class PhysicsMath {}
     public partial struct PhysicsJoint {}
     public partial struct PolygonGeometry {}
