@@ -130,6 +130,11 @@ static partial class Program
         });
         var definition = dressed.First().definition;
         Console.WriteLine($"  friction {definition.surfaceMaterial.friction}, bounciness {definition.surfaceMaterial.bounciness}, layer {definition.contactFilter.categories}, contacts {definition.contactFilter.contacts}");
+        // An edited asset rebuilds the area's shapes with the new value after the next step.
+        material.value = new PhysicsShape.SurfaceMaterial { friction = 1f };
+        material.NotifyChanged();
+        EngineLoop.Run(1);
+        Console.WriteLine($"Material asset edited: shape friction {dressed.First().definition.surfaceMaterial.friction}");
         var first = dressed.First();
         dressed.enabled = false;
         Console.WriteLine($"Disabled: {dressed.shapeCount} shapes, first shape valid {first.isValid}");

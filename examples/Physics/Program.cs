@@ -46,7 +46,7 @@ static partial class Program
     static PhysicsPose Pose(string name, Vector3 position, PhysicsBody.BodyType type) =>
         Add<PhysicsPose>(Make(name, position), p => p.m_Definition.type = type);
 
-    static string Format(Vector2 v) => $"({v.x:0.###}, {v.y:0.###})";
+    static string Format(Vector2 v) => $"({MathF.Round(v.x, 3) + 0f}, {MathF.Round(v.y, 3) + 0f})";
 
     static void Main()
     {

@@ -2,8 +2,7 @@
 // and the outlines into convex polygons or chains. Each layer becomes closed outlines (a rounded
 // shape sampled every curveStride along its curves); Clipper2 combines the layers by their
 // operation in layer order; Poly2Tri splits each resulting outline, with its holes, into triangles,
-// which are merged into convex polygons of at most maxPolygonVertices unless useDelaunay asks for
-// the triangles themselves. A composer is a handle: its copies share one state.
+// which are merged into convex polygons of at most maxPolygonVertices. A composer is a handle: its copies share one state.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -182,8 +181,8 @@ namespace UnityEngine.LowLevelPhysics2D
 
         /// <summary>
         /// Splits the outlines (filled by the non-zero rule) into convex polygons: Poly2Tri
-        /// triangulates each outer outline with its holes, then, unless delaunay is set, neighbouring
-        /// pieces are merged while the result stays convex and within maxVertices.
+        /// triangulates each outer outline with its holes (a Delaunay triangulation either way), then
+        /// neighbouring pieces are merged while the result stays convex and within maxVertices.
         /// </summary>
         internal static List<PolygonGeometry> Decompose(PathsD outlines, int maxVertices, bool delaunay, Vector2 vertexScale, out int rejected)
         {
@@ -195,8 +194,7 @@ namespace UnityEngine.LowLevelPhysics2D
 
             var pieces = new List<List<Vector2>>();
             Triangulate(tree, pieces, ref rejected);
-            if (!delaunay)
-                MergeConvex(pieces, Math.Clamp(maxVertices, 3, PolygonGeometry.MaxVertices));
+            MergeConvex(pieces, Math.Clamp(maxVertices, 3, PolygonGeometry.MaxVertices));
 
             var polygons = new List<PolygonGeometry>();
             foreach (var piece in pieces)
