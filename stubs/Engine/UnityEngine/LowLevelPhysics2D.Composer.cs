@@ -2,7 +2,8 @@
 // and the outlines into convex polygons or chains. Each layer becomes closed outlines (a rounded
 // shape sampled every curveStride along its curves); Clipper2 combines the layers by their
 // operation in layer order; Poly2Tri splits each resulting outline, with its holes, into triangles,
-// which are merged into convex polygons of at most maxPolygonVertices. A composer is a handle: its copies share one state.
+// which are merged into convex polygons of at most maxPolygonVertices. A composer is a handle: its
+// copies share one state.
 using System;
 using System.Collections.Generic;
 using System.Linq;
