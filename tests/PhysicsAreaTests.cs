@@ -135,9 +135,8 @@ public class PhysicsAreaTests : IDisposable
         Assert.Equal(3, PhysicsSpriteCache.GetPolygons(sprite, 8, true, out _)[0].count);
     }
 
-    // The composer's Operation enum holds only Merge, so the union is tested and no subtraction.
     [Fact]
-    public void CompositeArea_MergesTwoOverlappingBoxesIntoOneOutline()
+    public void CompositeArea_MergesOrSubtractsTwoOverlappingBoxes()
     {
         var composite = Area<PhysicsAreaComposite>(a =>
         {
@@ -158,6 +157,14 @@ public class PhysicsAreaTests : IDisposable
         var chain = composite.Select(s => s.chainSegmentGeometry.segment).ToArray();
         Assert.All(chain, (s, i) => Assert.Equal(s.point2, chain[(i + 1) % chain.Length].point1));
         Assert.Equal(new Vector2(-1f, -1f), chain.Select(s => s.point1).Aggregate(Vector2.Min));
+
+        // The second box cut from the first leaves the first box's left half.
+        var cut = composite.m_Geometry[1];
+        cut.m_Composite.m_Operation = PhysicsComposer.Operation.Subtract;
+        composite.m_Geometry.WriteLayer(1, cut);
+        composite.m_Settings.m_Output = PhysicsAreaComposite.CompositeSettings.OutputType.Polygons;
+        composite.ApplyGeometry();
+        Assert.Equal(new Vector2[] { new(-1f, -1f), new(0f, -1f), new(0f, 1f), new(-1f, 1f) }, Vertices(Assert.Single(composite)));
     }
 
     [Fact]

@@ -94,7 +94,7 @@ namespace UnityEngine.LowLevelPhysics2D
         /// <summary>Convex polygons covering the composed outlines, each vertex scaled by vertexScale; none gives an uncreated array.</summary>
         public NativeArray<PolygonGeometry> CreatePolygonGeometry(Vector2 vertexScale, Allocator allocator)
         {
-            var polygons = Decompose(Compose(), maxPolygonVertices, useDelaunay, vertexScale, out var rejected);
+            var polygons = Decompose(Compose(), maxPolygonVertices, vertexScale, out var rejected);
             m_State.rejectedGeometryCount = rejected;
             return ToNativeArray(polygons);
         }
@@ -185,7 +185,7 @@ namespace UnityEngine.LowLevelPhysics2D
         /// triangulates each outer outline with its holes (a Delaunay triangulation either way), then
         /// neighbouring pieces are merged while the result stays convex and within maxVertices.
         /// </summary>
-        internal static List<PolygonGeometry> Decompose(PathsD outlines, int maxVertices, bool delaunay, Vector2 vertexScale, out int rejected)
+        internal static List<PolygonGeometry> Decompose(PathsD outlines, int maxVertices, Vector2 vertexScale, out int rejected)
         {
             rejected = 0;
             var tree = new PolyTreeD();

@@ -173,7 +173,7 @@ namespace UnityEngine.LowLevelPhysics2D
             var outline = new Vector2[vertices.Length];
             for (var i = 0; i < outline.Length; i++)
                 outline[i] = transform.TransformPoint(vertices[i]);
-            return PhysicsComposer.ToNativeArray(PhysicsComposer.Decompose(PhysicsComposer.Outlines(outline), MaxVertices, false, Vector2.one, out _));
+            return PhysicsComposer.ToNativeArray(PhysicsComposer.Decompose(PhysicsComposer.Outlines(outline), MaxVertices, Vector2.one, out _));
         }
 
         public PolygonGeometry Transform(Matrix4x4 transform, bool scaleRadius)
