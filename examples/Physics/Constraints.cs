@@ -14,6 +14,15 @@ static partial class Program
         Console.WriteLine("-- Constraints --");
         var swing = Pose("Swing", new Vector3(0f, 4f, 0f), PhysicsBody.BodyType.Dynamic);
         var anchor = Pose("Anchor", Vector3.zero, PhysicsBody.BodyType.Static);
+        // Overlapping circle areas on both poses count their contacts, which the ignore joint stops.
+        int contacts = 0;
+        Add<PhysicsAreaCircle>(anchor.gameObject, c => c.m_Geometry.radius = 2.5f);
+        Add<PhysicsAreaCircle>(swing.gameObject, c =>
+        {
+            c.m_Geometry.radius = 2.5f;
+            c.m_CallbackSource = PhysicsArea.CallbackSourceType.Events;
+            c.onContactBegin.AddListener(_ => contacts++);
+        });
         var offset = new PhysicsTransform { position = new Vector2(0.5f, 0f), rotation = PhysicsRotate.identity };
 
         // Each constraint sits on a child of the swing, so its Auto source finds pose A in the
@@ -66,7 +75,7 @@ static partial class Program
         EngineLoop.Run(10);
         foreach (var constraint in all)
             Console.WriteLine(Describe(constraint));
-        Console.WriteLine($"Threshold events: {thresholds}");
+        Console.WriteLine($"Threshold events: {thresholds}; contacts between the ignored pair: {contacts}");
 
         // A changed asset is applied to the live joint; a changed setting, pose or body rebuilds it.
         hingeAsset.value.upperAngleLimit = 90f;
@@ -83,10 +92,11 @@ static partial class Program
         anchor.enabled = true;
         Console.WriteLine($"Anchor pose enabled: {Describe(relative)}");
 
-        // Disabling a constraint destroys its joint.
+        // Disabling a constraint destroys its joint; without the ignore joint the areas touch.
         foreach (var constraint in all)
             constraint.enabled = false;
-        Console.WriteLine($"Constraints disabled: joints left {Array.FindAll(all, c => c.hasJoint).Length}");
+        EngineLoop.Run(1);
+        Console.WriteLine($"Constraints disabled: joints left {Array.FindAll(all, c => c.hasJoint).Length}, contacts {contacts}");
         swing.gameObject.SetActive(false);
         anchor.gameObject.SetActive(false);
         slider.gameObject.SetActive(false);
