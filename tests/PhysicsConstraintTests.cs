@@ -48,11 +48,7 @@ public class PhysicsConstraintTests
         return asset;
     }
 
-    void Clear()
-    {
-        foreach (var go in m_Objects)
-            UnityEngine.Object.Destroy(go);
-    }
+    void Clear() => m_Objects.ForEach(UnityEngine.Object.Destroy);
 
     [Fact]
     public void Distance_MakesDistanceJointWithItsLengthAndLimits()
@@ -78,14 +74,8 @@ public class PhysicsConstraintTests
     public void Hinge_MakesHingeJointWithItsLimitsAndAutoAnchorAtBodyA()
     {
         var (a, b) = Poses();
-        var joint = Join<PhysicsConstraintHinge>(a, b, c =>
-        {
-            c.m_Definition.autoAnchorB = true;
-            c.m_Definition.lowerAngleLimit = -30f;
-            c.m_Definition.upperAngleLimit = 60f;
-        }).GetJoint();
-        Assert.Equal((a.body, b.body, new Vector2(0f, 4f)), (joint.bodyA, joint.bodyB, joint.localAnchorB.position));
-        Assert.Equal((-30f, 60f), (joint.definition.lowerAngleLimit, joint.definition.upperAngleLimit));
+        var joint = Join<PhysicsConstraintHinge>(a, b, c => { c.m_Definition.autoAnchorB = true; c.m_Definition.lowerAngleLimit = -30f; c.m_Definition.upperAngleLimit = 60f; }).GetJoint();
+        Assert.Equal((a.body, b.body, new Vector2(0f, 4f), -30f, 60f), (joint.bodyA, joint.bodyB, joint.localAnchorB.position, joint.definition.lowerAngleLimit, joint.definition.upperAngleLimit));
         Clear();
     }
 
@@ -118,8 +108,7 @@ public class PhysicsConstraintTests
             c.m_Source = PhysicsConstraint.PoseSource.Custom;
             c.m_PoseA = a;
             c.m_PoseB = b;
-            c.m_Definition.lowerTranslationLimit = -1f;
-            c.m_Definition.upperTranslationLimit = 2f;
+            (c.m_Definition.lowerTranslationLimit, c.m_Definition.upperTranslationLimit) = (-1f, 2f);
         }).GetJoint();
         Assert.Equal((a.body, b.body, -1f, 2f), (joint.bodyA, joint.bodyB, joint.definition.lowerTranslationLimit, joint.definition.upperTranslationLimit));
         Clear();
