@@ -2,8 +2,8 @@
 // and the outlines into convex polygons or chains. Each layer becomes closed outlines (a rounded
 // shape sampled every curveStride along its curves); Clipper2 combines the layers by their
 // operation in layer order; Poly2Tri splits each resulting outline, with its holes, into triangles,
-// which are merged into convex polygons of at most maxPolygonVertices unless useDelaunay asks for
-// the triangles themselves. A composer is a handle: its copies share one state.
+// which are merged into convex polygons of at most maxPolygonVertices. A composer is a handle: its
+// copies share one state.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -94,7 +94,7 @@ namespace UnityEngine.LowLevelPhysics2D
         /// <summary>Convex polygons covering the composed outlines, each vertex scaled by vertexScale; none gives an uncreated array.</summary>
         public NativeArray<PolygonGeometry> CreatePolygonGeometry(Vector2 vertexScale, Allocator allocator)
         {
-            var polygons = Decompose(Compose(), maxPolygonVertices, useDelaunay, vertexScale, out var rejected);
+            var polygons = Decompose(Compose(), maxPolygonVertices, vertexScale, out var rejected);
             m_State.rejectedGeometryCount = rejected;
             return ToNativeArray(polygons);
         }
@@ -135,7 +135,7 @@ namespace UnityEngine.LowLevelPhysics2D
         static ClipType ClipTypeOf(Operation operation) => operation switch
         {
             Operation.Merge => ClipType.Union,
-            _ => throw new ArgumentOutOfRangeException(nameof(operation), operation, null),
+            _ => ClipType.Difference,
         };
 
         /// <summary>
@@ -182,10 +182,10 @@ namespace UnityEngine.LowLevelPhysics2D
 
         /// <summary>
         /// Splits the outlines (filled by the non-zero rule) into convex polygons: Poly2Tri
-        /// triangulates each outer outline with its holes, then, unless delaunay is set, neighbouring
-        /// pieces are merged while the result stays convex and within maxVertices.
+        /// triangulates each outer outline with its holes (a Delaunay triangulation either way), then
+        /// neighbouring pieces are merged while the result stays convex and within maxVertices.
         /// </summary>
-        internal static List<PolygonGeometry> Decompose(PathsD outlines, int maxVertices, bool delaunay, Vector2 vertexScale, out int rejected)
+        internal static List<PolygonGeometry> Decompose(PathsD outlines, int maxVertices, Vector2 vertexScale, out int rejected)
         {
             rejected = 0;
             var tree = new PolyTreeD();
@@ -195,8 +195,7 @@ namespace UnityEngine.LowLevelPhysics2D
 
             var pieces = new List<List<Vector2>>();
             Triangulate(tree, pieces, ref rejected);
-            if (!delaunay)
-                MergeConvex(pieces, Math.Clamp(maxVertices, 3, PolygonGeometry.MaxVertices));
+            MergeConvex(pieces, Math.Clamp(maxVertices, 3, PolygonGeometry.MaxVertices));
 
             var polygons = new List<PolygonGeometry>();
             foreach (var piece in pieces)
