@@ -178,7 +178,7 @@ namespace UnityEngine.LowLevelPhysics2D
             return outline;
         }
 
-        internal static PathsD Outlines(ReadOnlySpan<Vector2> points) => new PathsD { Outline(points, 0f, PhysicsTransform.identity, DefaultCurveStride) };
+        internal static PathsD Outlines(ReadOnlySpan<Vector2> points, PhysicsTransform transform) => new PathsD { Outline(points, 0f, transform, DefaultCurveStride) };
 
         /// <summary>
         /// Splits the outlines (filled by the non-zero rule) into convex polygons: Poly2Tri

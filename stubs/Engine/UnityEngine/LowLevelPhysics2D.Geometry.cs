@@ -30,7 +30,7 @@ namespace UnityEngine.LowLevelPhysics2D
 
         public static CapsuleGeometry defaultGeometry => new CapsuleGeometry { center1 = new Vector2(0f, -0.5f), center2 = new Vector2(0f, 0.5f), radius = 0.5f };
         public bool isValid => GeometryMath.IsFinite(center1) && GeometryMath.IsFinite(center2) && float.IsFinite(radius) && radius > 0f
-            && (center2 - center1).sqrMagnitude > GeometryMath.LinearSlop * GeometryMath.LinearSlop;
+            && (center2 - center1).sqrMagnitude > PhysicsWorld.minEdgeLength * PhysicsWorld.minEdgeLength;
 
         public CapsuleGeometry Transform(Matrix4x4 transform, bool scaleRadius) => new CapsuleGeometry
         {
@@ -47,7 +47,7 @@ namespace UnityEngine.LowLevelPhysics2D
         public static SegmentGeometry defaultGeometry => Create(new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f));
         public static SegmentGeometry Create(Vector2 point1, Vector2 point2) => new SegmentGeometry { point1 = point1, point2 = point2 };
         public bool isValid => GeometryMath.IsFinite(point1) && GeometryMath.IsFinite(point2)
-            && (point2 - point1).sqrMagnitude > GeometryMath.LinearSlop * GeometryMath.LinearSlop;
+            && (point2 - point1).sqrMagnitude > PhysicsWorld.minEdgeLength * PhysicsWorld.minEdgeLength;
 
         public SegmentGeometry Transform(Matrix4x4 transform) => Create(GeometryMath.Point(transform, point1), GeometryMath.Point(transform, point2));
     }
@@ -141,7 +141,7 @@ namespace UnityEngine.LowLevelPhysics2D
                         return false;
                     area += GeometryMath.Cross(a, b);
                 }
-                return area * 0.5f > GeometryMath.LinearSlop * GeometryMath.LinearSlop;
+                return area * 0.5f > PhysicsWorld.minEdgeLength * PhysicsWorld.minEdgeLength;
             }
         }
 
@@ -170,10 +170,7 @@ namespace UnityEngine.LowLevelPhysics2D
         /// <summary>Splits a simple outline, placed by transform, into convex polygons.</summary>
         public static NativeArray<PolygonGeometry> CreatePolygons(ReadOnlySpan<Vector2> vertices, PhysicsTransform transform, Allocator allocator)
         {
-            var outline = new Vector2[vertices.Length];
-            for (var i = 0; i < outline.Length; i++)
-                outline[i] = transform.TransformPoint(vertices[i]);
-            return PhysicsComposer.ToNativeArray(PhysicsComposer.Decompose(PhysicsComposer.Outlines(outline), MaxVertices, Vector2.one, out _));
+            return PhysicsComposer.ToNativeArray(PhysicsComposer.Decompose(PhysicsComposer.Outlines(vertices, transform), MaxVertices, Vector2.one, out _));
         }
 
         public PolygonGeometry Transform(Matrix4x4 transform, bool scaleRadius)
@@ -204,9 +201,6 @@ namespace UnityEngine.LowLevelPhysics2D
 
     static class GeometryMath
     {
-        /// <summary>The smallest length the geometry keeps apart.</summary>
-        internal const float LinearSlop = 0.005f;
-
         internal static bool IsFinite(Vector2 v) => float.IsFinite(v.x) && float.IsFinite(v.y);
         internal static float Cross(Vector2 a, Vector2 b) => a.x * b.y - a.y * b.x;
         internal static Vector2 Point(Matrix4x4 transform, Vector2 point) => transform.MultiplyPoint3x4(point);

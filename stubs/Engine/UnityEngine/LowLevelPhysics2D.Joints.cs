@@ -23,9 +23,28 @@ namespace UnityEngine.LowLevelPhysics2D
             public int ownerKey;
             public bool selectedDrawing;
 
-            // Takes the definition's bodies and anchors; an auto anchor is placed at the other
-            // body's anchor point, and an auto distance is the anchors' separation.
-            public void Apply(object definition, PhysicsBody bodyA, PhysicsBody bodyB, PhysicsTransform anchorA, PhysicsTransform anchorB, bool autoAnchorA, bool autoAnchorB, float forceThreshold)
+            // Takes a joint kind's definition: its bodies, anchors and threshold, and a distance
+            // joint's length.
+            public void Apply(object definition)
+            {
+                switch (definition)
+                {
+                    case PhysicsDistanceJointDefinition d:
+                        Apply(d, d.bodyA, d.bodyB, d.localAnchorA, d.localAnchorB, d.autoAnchorA, d.autoAnchorB, d.forceThreshold);
+                        distance = d.autoDistance ? separation : d.distance;
+                        break;
+                    case PhysicsFixedJointDefinition d: Apply(d, d.bodyA, d.bodyB, d.localAnchorA, d.localAnchorB, d.autoAnchorA, d.autoAnchorB, d.forceThreshold); break;
+                    case PhysicsHingeJointDefinition d: Apply(d, d.bodyA, d.bodyB, d.localAnchorA, d.localAnchorB, d.autoAnchorA, d.autoAnchorB, d.forceThreshold); break;
+                    case PhysicsIgnoreJointDefinition d: Apply(d, d.bodyA, d.bodyB, PhysicsTransform.identity, PhysicsTransform.identity, false, false, float.PositiveInfinity); break;
+                    case PhysicsRelativeJointDefinition d: Apply(d, d.bodyA, d.bodyB, d.localAnchorA, d.localAnchorB, d.autoAnchorA, d.autoAnchorB, d.forceThreshold); break;
+                    case PhysicsSliderJointDefinition d: Apply(d, d.bodyA, d.bodyB, d.localAnchorA, d.localAnchorB, d.autoAnchorA, d.autoAnchorB, d.forceThreshold); break;
+                    case PhysicsWheelJointDefinition d: Apply(d, d.bodyA, d.bodyB, d.localAnchorA, d.localAnchorB, d.autoAnchorA, d.autoAnchorB, d.forceThreshold); break;
+                }
+            }
+
+            // An auto anchor is placed at the other body's anchor point; an auto distance is the
+            // anchors' separation.
+            void Apply(object definition, PhysicsBody bodyA, PhysicsBody bodyB, PhysicsTransform anchorA, PhysicsTransform anchorB, bool autoAnchorA, bool autoAnchorB, float forceThreshold)
             {
                 this.definition = definition;
                 this.bodyA = bodyA;
@@ -49,11 +68,12 @@ namespace UnityEngine.LowLevelPhysics2D
 
         internal int m_Id;
 
-        internal static int Create(PhysicsWorld world, JointType type, Func<Data, Data> apply)
+        internal static int Create(PhysicsWorld world, JointType type, object definition)
         {
             if (!world.isValid)
                 return 0;
-            var data = apply(new Data { world = world.m_Id, type = type });
+            var data = new Data { world = world.m_Id, type = type };
+            data.Apply(definition);
             if (!data.bodyA.isValid || !data.bodyB.isValid)
                 return 0;
             s_Joints[++s_NextId] = data;
@@ -128,13 +148,7 @@ namespace UnityEngine.LowLevelPhysics2D
     public partial struct PhysicsDistanceJoint
     {
         internal int m_Id;
-        public static PhysicsDistanceJoint Create(PhysicsWorld world, PhysicsDistanceJointDefinition definition) => new PhysicsDistanceJoint { m_Id = PhysicsJoint.Create(world, PhysicsJoint.JointType.Distance, d => Apply(d, definition)) };
-        static PhysicsJoint.Data Apply(PhysicsJoint.Data d, PhysicsDistanceJointDefinition definition)
-        {
-            d.Apply(definition, definition.bodyA, definition.bodyB, definition.localAnchorA, definition.localAnchorB, definition.autoAnchorA, definition.autoAnchorB, definition.forceThreshold);
-            d.distance = definition.autoDistance ? d.separation : definition.distance;
-            return d;
-        }
+        public static PhysicsDistanceJoint Create(PhysicsWorld world, PhysicsDistanceJointDefinition definition) => new PhysicsDistanceJoint { m_Id = PhysicsJoint.Create(world, PhysicsJoint.JointType.Distance, definition) };
         PhysicsJoint joint => this;
         public bool isValid => joint.isValid;
         public PhysicsBody bodyA => joint.bodyA;
@@ -142,7 +156,7 @@ namespace UnityEngine.LowLevelPhysics2D
         public PhysicsTransform localAnchorA => joint.localAnchorA;
         public PhysicsTransform localAnchorB => joint.localAnchorB;
         public float distance => joint.data.distance;
-        public PhysicsDistanceJointDefinition definition { get => (PhysicsDistanceJointDefinition)joint.data.definition; set => Apply(joint.data, value); }
+        public PhysicsDistanceJointDefinition definition { get => (PhysicsDistanceJointDefinition)joint.data.definition; set => joint.data.Apply(value); }
         public static implicit operator PhysicsJoint(PhysicsDistanceJoint joint) => new PhysicsJoint { m_Id = joint.m_Id };
         public static explicit operator PhysicsDistanceJoint(PhysicsJoint joint) => new PhysicsDistanceJoint { m_Id = joint.m_Id };
     }
@@ -159,19 +173,14 @@ namespace UnityEngine.LowLevelPhysics2D
     public partial struct PhysicsFixedJoint
     {
         internal int m_Id;
-        public static PhysicsFixedJoint Create(PhysicsWorld world, PhysicsFixedJointDefinition definition) => new PhysicsFixedJoint { m_Id = PhysicsJoint.Create(world, PhysicsJoint.JointType.Fixed, d => Apply(d, definition)) };
-        static PhysicsJoint.Data Apply(PhysicsJoint.Data d, PhysicsFixedJointDefinition definition)
-        {
-            d.Apply(definition, definition.bodyA, definition.bodyB, definition.localAnchorA, definition.localAnchorB, definition.autoAnchorA, definition.autoAnchorB, definition.forceThreshold);
-            return d;
-        }
+        public static PhysicsFixedJoint Create(PhysicsWorld world, PhysicsFixedJointDefinition definition) => new PhysicsFixedJoint { m_Id = PhysicsJoint.Create(world, PhysicsJoint.JointType.Fixed, definition) };
         PhysicsJoint joint => this;
         public bool isValid => joint.isValid;
         public PhysicsBody bodyA => joint.bodyA;
         public PhysicsBody bodyB => joint.bodyB;
         public PhysicsTransform localAnchorA => joint.localAnchorA;
         public PhysicsTransform localAnchorB => joint.localAnchorB;
-        public PhysicsFixedJointDefinition definition { get => (PhysicsFixedJointDefinition)joint.data.definition; set => Apply(joint.data, value); }
+        public PhysicsFixedJointDefinition definition { get => (PhysicsFixedJointDefinition)joint.data.definition; set => joint.data.Apply(value); }
         public static implicit operator PhysicsJoint(PhysicsFixedJoint joint) => new PhysicsJoint { m_Id = joint.m_Id };
         public static explicit operator PhysicsFixedJoint(PhysicsJoint joint) => new PhysicsFixedJoint { m_Id = joint.m_Id };
     }
@@ -188,19 +197,14 @@ namespace UnityEngine.LowLevelPhysics2D
     public partial struct PhysicsHingeJoint
     {
         internal int m_Id;
-        public static PhysicsHingeJoint Create(PhysicsWorld world, PhysicsHingeJointDefinition definition) => new PhysicsHingeJoint { m_Id = PhysicsJoint.Create(world, PhysicsJoint.JointType.Hinge, d => Apply(d, definition)) };
-        static PhysicsJoint.Data Apply(PhysicsJoint.Data d, PhysicsHingeJointDefinition definition)
-        {
-            d.Apply(definition, definition.bodyA, definition.bodyB, definition.localAnchorA, definition.localAnchorB, definition.autoAnchorA, definition.autoAnchorB, definition.forceThreshold);
-            return d;
-        }
+        public static PhysicsHingeJoint Create(PhysicsWorld world, PhysicsHingeJointDefinition definition) => new PhysicsHingeJoint { m_Id = PhysicsJoint.Create(world, PhysicsJoint.JointType.Hinge, definition) };
         PhysicsJoint joint => this;
         public bool isValid => joint.isValid;
         public PhysicsBody bodyA => joint.bodyA;
         public PhysicsBody bodyB => joint.bodyB;
         public PhysicsTransform localAnchorA => joint.localAnchorA;
         public PhysicsTransform localAnchorB => joint.localAnchorB;
-        public PhysicsHingeJointDefinition definition { get => (PhysicsHingeJointDefinition)joint.data.definition; set => Apply(joint.data, value); }
+        public PhysicsHingeJointDefinition definition { get => (PhysicsHingeJointDefinition)joint.data.definition; set => joint.data.Apply(value); }
         public static implicit operator PhysicsJoint(PhysicsHingeJoint joint) => new PhysicsJoint { m_Id = joint.m_Id };
         public static explicit operator PhysicsHingeJoint(PhysicsJoint joint) => new PhysicsHingeJoint { m_Id = joint.m_Id };
     }
@@ -214,17 +218,12 @@ namespace UnityEngine.LowLevelPhysics2D
     public partial struct PhysicsIgnoreJoint
     {
         internal int m_Id;
-        public static PhysicsIgnoreJoint Create(PhysicsWorld world, PhysicsIgnoreJointDefinition definition) => new PhysicsIgnoreJoint { m_Id = PhysicsJoint.Create(world, PhysicsJoint.JointType.Ignore, d => Apply(d, definition)) };
-        static PhysicsJoint.Data Apply(PhysicsJoint.Data d, PhysicsIgnoreJointDefinition definition)
-        {
-            d.Apply(definition, definition.bodyA, definition.bodyB, PhysicsTransform.identity, PhysicsTransform.identity, false, false, float.PositiveInfinity);
-            return d;
-        }
+        public static PhysicsIgnoreJoint Create(PhysicsWorld world, PhysicsIgnoreJointDefinition definition) => new PhysicsIgnoreJoint { m_Id = PhysicsJoint.Create(world, PhysicsJoint.JointType.Ignore, definition) };
         PhysicsJoint joint => this;
         public bool isValid => joint.isValid;
         public PhysicsBody bodyA => joint.bodyA;
         public PhysicsBody bodyB => joint.bodyB;
-        public PhysicsIgnoreJointDefinition definition { get => (PhysicsIgnoreJointDefinition)joint.data.definition; set => Apply(joint.data, value); }
+        public PhysicsIgnoreJointDefinition definition { get => (PhysicsIgnoreJointDefinition)joint.data.definition; set => joint.data.Apply(value); }
         public static implicit operator PhysicsJoint(PhysicsIgnoreJoint joint) => new PhysicsJoint { m_Id = joint.m_Id };
         public static explicit operator PhysicsIgnoreJoint(PhysicsJoint joint) => new PhysicsIgnoreJoint { m_Id = joint.m_Id };
     }
@@ -241,19 +240,14 @@ namespace UnityEngine.LowLevelPhysics2D
     public partial struct PhysicsRelativeJoint
     {
         internal int m_Id;
-        public static PhysicsRelativeJoint Create(PhysicsWorld world, PhysicsRelativeJointDefinition definition) => new PhysicsRelativeJoint { m_Id = PhysicsJoint.Create(world, PhysicsJoint.JointType.Relative, d => Apply(d, definition)) };
-        static PhysicsJoint.Data Apply(PhysicsJoint.Data d, PhysicsRelativeJointDefinition definition)
-        {
-            d.Apply(definition, definition.bodyA, definition.bodyB, definition.localAnchorA, definition.localAnchorB, definition.autoAnchorA, definition.autoAnchorB, definition.forceThreshold);
-            return d;
-        }
+        public static PhysicsRelativeJoint Create(PhysicsWorld world, PhysicsRelativeJointDefinition definition) => new PhysicsRelativeJoint { m_Id = PhysicsJoint.Create(world, PhysicsJoint.JointType.Relative, definition) };
         PhysicsJoint joint => this;
         public bool isValid => joint.isValid;
         public PhysicsBody bodyA => joint.bodyA;
         public PhysicsBody bodyB => joint.bodyB;
         public PhysicsTransform localAnchorA => joint.localAnchorA;
         public PhysicsTransform localAnchorB => joint.localAnchorB;
-        public PhysicsRelativeJointDefinition definition { get => (PhysicsRelativeJointDefinition)joint.data.definition; set => Apply(joint.data, value); }
+        public PhysicsRelativeJointDefinition definition { get => (PhysicsRelativeJointDefinition)joint.data.definition; set => joint.data.Apply(value); }
         public static implicit operator PhysicsJoint(PhysicsRelativeJoint joint) => new PhysicsJoint { m_Id = joint.m_Id };
         public static explicit operator PhysicsRelativeJoint(PhysicsJoint joint) => new PhysicsRelativeJoint { m_Id = joint.m_Id };
     }
@@ -270,19 +264,14 @@ namespace UnityEngine.LowLevelPhysics2D
     public partial struct PhysicsSliderJoint
     {
         internal int m_Id;
-        public static PhysicsSliderJoint Create(PhysicsWorld world, PhysicsSliderJointDefinition definition) => new PhysicsSliderJoint { m_Id = PhysicsJoint.Create(world, PhysicsJoint.JointType.Slider, d => Apply(d, definition)) };
-        static PhysicsJoint.Data Apply(PhysicsJoint.Data d, PhysicsSliderJointDefinition definition)
-        {
-            d.Apply(definition, definition.bodyA, definition.bodyB, definition.localAnchorA, definition.localAnchorB, definition.autoAnchorA, definition.autoAnchorB, definition.forceThreshold);
-            return d;
-        }
+        public static PhysicsSliderJoint Create(PhysicsWorld world, PhysicsSliderJointDefinition definition) => new PhysicsSliderJoint { m_Id = PhysicsJoint.Create(world, PhysicsJoint.JointType.Slider, definition) };
         PhysicsJoint joint => this;
         public bool isValid => joint.isValid;
         public PhysicsBody bodyA => joint.bodyA;
         public PhysicsBody bodyB => joint.bodyB;
         public PhysicsTransform localAnchorA => joint.localAnchorA;
         public PhysicsTransform localAnchorB => joint.localAnchorB;
-        public PhysicsSliderJointDefinition definition { get => (PhysicsSliderJointDefinition)joint.data.definition; set => Apply(joint.data, value); }
+        public PhysicsSliderJointDefinition definition { get => (PhysicsSliderJointDefinition)joint.data.definition; set => joint.data.Apply(value); }
         public static implicit operator PhysicsJoint(PhysicsSliderJoint joint) => new PhysicsJoint { m_Id = joint.m_Id };
         public static explicit operator PhysicsSliderJoint(PhysicsJoint joint) => new PhysicsSliderJoint { m_Id = joint.m_Id };
     }
@@ -299,19 +288,14 @@ namespace UnityEngine.LowLevelPhysics2D
     public partial struct PhysicsWheelJoint
     {
         internal int m_Id;
-        public static PhysicsWheelJoint Create(PhysicsWorld world, PhysicsWheelJointDefinition definition) => new PhysicsWheelJoint { m_Id = PhysicsJoint.Create(world, PhysicsJoint.JointType.Wheel, d => Apply(d, definition)) };
-        static PhysicsJoint.Data Apply(PhysicsJoint.Data d, PhysicsWheelJointDefinition definition)
-        {
-            d.Apply(definition, definition.bodyA, definition.bodyB, definition.localAnchorA, definition.localAnchorB, definition.autoAnchorA, definition.autoAnchorB, definition.forceThreshold);
-            return d;
-        }
+        public static PhysicsWheelJoint Create(PhysicsWorld world, PhysicsWheelJointDefinition definition) => new PhysicsWheelJoint { m_Id = PhysicsJoint.Create(world, PhysicsJoint.JointType.Wheel, definition) };
         PhysicsJoint joint => this;
         public bool isValid => joint.isValid;
         public PhysicsBody bodyA => joint.bodyA;
         public PhysicsBody bodyB => joint.bodyB;
         public PhysicsTransform localAnchorA => joint.localAnchorA;
         public PhysicsTransform localAnchorB => joint.localAnchorB;
-        public PhysicsWheelJointDefinition definition { get => (PhysicsWheelJointDefinition)joint.data.definition; set => Apply(joint.data, value); }
+        public PhysicsWheelJointDefinition definition { get => (PhysicsWheelJointDefinition)joint.data.definition; set => joint.data.Apply(value); }
         public static implicit operator PhysicsJoint(PhysicsWheelJoint joint) => new PhysicsJoint { m_Id = joint.m_Id };
         public static explicit operator PhysicsWheelJoint(PhysicsJoint joint) => new PhysicsWheelJoint { m_Id = joint.m_Id };
     }

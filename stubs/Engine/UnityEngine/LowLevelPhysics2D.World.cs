@@ -198,16 +198,25 @@ namespace UnityEngine.LowLevelPhysics2D
 
         void UpdateContacts()
         {
-            var shapes = new List<PhysicsShape>();
+            // Each shape's bounding box is found once per step.
+            var shapes = new List<(PhysicsShape shape, Vector2 min, Vector2 max)>();
             foreach (var id in PhysicsBody.InWorld(m_Id))
-                foreach (var shape in PhysicsBody.s_Bodies[id].shapes)
-                    shapes.Add(new PhysicsShape { m_Id = shape });
+                foreach (var shapeId in PhysicsBody.s_Bodies[id].shapes)
+                {
+                    var shape = new PhysicsShape { m_Id = shapeId };
+                    var (min, max) = shape.Bounds();
+                    shapes.Add((shape, min, max));
+                }
 
             var touching = new HashSet<(int, int)>();
             for (int i = 0; i < shapes.Count; i++)
                 for (int j = i + 1; j < shapes.Count; j++)
-                    if (PhysicsShape.Overlap(shapes[i], shapes[j]))
-                        touching.Add((shapes[i].m_Id, shapes[j].m_Id));
+                {
+                    var (a, minA, maxA) = shapes[i];
+                    var (b, minB, maxB) = shapes[j];
+                    if (minA.x <= maxB.x && minB.x <= maxA.x && minA.y <= maxB.y && minB.y <= maxA.y && PhysicsShape.CanTouch(a, b))
+                        touching.Add((a.m_Id, b.m_Id));
+                }
 
             foreach (var pair in data.touching)
                 if (!touching.Contains(pair))
@@ -233,9 +242,9 @@ namespace UnityEngine.LowLevelPhysics2D
             if (targets[1] == targets[0])
                 targets[1] = null;
 
-            var trigger = shapeA.isValid && shapeA.definition.isTrigger ? shapeA : shapeB;
-            var visitor = trigger.m_Id == shapeA.m_Id ? shapeB : shapeA;
-            bool isTrigger = PhysicsShape.IsTrigger(pair.Item1) || PhysicsShape.IsTrigger(pair.Item2);
+            bool aIsTrigger = PhysicsShape.IsTrigger(pair.Item1);
+            bool isTrigger = aIsTrigger || PhysicsShape.IsTrigger(pair.Item2);
+            var (trigger, visitor) = aIsTrigger ? (shapeA, shapeB) : (shapeB, shapeA);
             foreach (var target in targets)
             {
                 if (isTrigger && target is PhysicsCallbacks.ITriggerCallback triggerCallback)
@@ -557,7 +566,7 @@ namespace UnityEngine.LowLevelPhysics2D
         internal static bool IsTrigger(int id) => s_Shapes.TryGetValue(id, out var shape) && shape.definition.isTrigger;
 
         // The shape's world-space bounding box from its geometry and its body's pose.
-        (Vector2 min, Vector2 max) Bounds()
+        internal (Vector2 min, Vector2 max) Bounds()
         {
             var (points, radius) = data.geometry.Outline();
             var pose = body.transform;
@@ -572,8 +581,8 @@ namespace UnityEngine.LowLevelPhysics2D
         }
 
         // Shapes on two bodies, not both static, not joined by an ignore joint, whose filters
-        // accept each other and whose bounding boxes overlap.
-        internal static bool Overlap(PhysicsShape a, PhysicsShape b)
+        // accept each other.
+        internal static bool CanTouch(PhysicsShape a, PhysicsShape b)
         {
             var bodyA = a.body;
             var bodyB = b.body;
@@ -583,11 +592,7 @@ namespace UnityEngine.LowLevelPhysics2D
                 return false;
             var filterA = a.definition.contactFilter;
             var filterB = b.definition.contactFilter;
-            if ((filterA.categories & filterB.contacts) == 0 || (filterB.categories & filterA.contacts) == 0)
-                return false;
-            var (minA, maxA) = a.Bounds();
-            var (minB, maxB) = b.Bounds();
-            return minA.x <= maxB.x && minB.x <= maxA.x && minA.y <= maxB.y && minB.y <= maxA.y;
+            return (filterA.categories & filterB.contacts) != 0 && (filterB.categories & filterA.contacts) != 0;
         }
     }
 
