@@ -15,15 +15,21 @@ public class PhysicsCollection {}
 [Collection("Physics")]
 public class PhysicsTests
 {
-    internal static T Add<T>(Vector3 position, Action<T> setFields = null) where T : Component
+    // A scene's component: added with its object inactive and woken once its fields are set.
+    internal static T Add<T>(GameObject go, Action<T> setFields) where T : Component
     {
-        var go = new GameObject(typeof(T).Name);
-        go.transform.position = position;
         go.SetActive(false);
         var component = go.AddComponent<T>();
         setFields?.Invoke(component);
         go.SetActive(true);
         return component;
+    }
+
+    internal static T Add<T>(Vector3 position, Action<T> setFields = null) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.transform.position = position;
+        return Add(go, setFields);
     }
 
     static PhysicsSimulationWorld WorldAsset(PhysicsWorld.TransformPlane plane = PhysicsWorld.TransformPlane.XY)
@@ -364,25 +370,16 @@ public class PhysicsConstraintTests
         return go;
     }
 
-    T Add<T>(GameObject go, Action<T> setFields) where T : Component
-    {
-        go.SetActive(false);
-        var component = go.AddComponent<T>();
-        setFields(component);
-        go.SetActive(true);
-        return component;
-    }
-
     (PhysicsPose a, PhysicsPose b) Poses() => (
-        Add<PhysicsPose>(Make("A", new Vector3(0f, 4f, 0f)), p => p.m_Definition.type = PhysicsBody.BodyType.Dynamic),
-        Add<PhysicsPose>(Make("B", Vector3.zero), p => p.m_Definition.type = PhysicsBody.BodyType.Static));
+        PhysicsTests.Add<PhysicsPose>(Make("A", new Vector3(0f, 4f, 0f)), p => p.m_Definition.type = PhysicsBody.BodyType.Dynamic),
+        PhysicsTests.Add<PhysicsPose>(Make("B", Vector3.zero), p => p.m_Definition.type = PhysicsBody.BodyType.Static));
 
     // The constraint sits on a child of pose A, found there by its Auto source; pose B is set.
     T Join<T>(PhysicsPose a, PhysicsPose b, Action<T> setFields) where T : PhysicsConstraint
     {
         var go = Make(typeof(T).Name, a.transform.position);
         go.transform.SetParent(a.transform);
-        return Add<T>(go, c => { c.m_PoseB = b; setFields(c); });
+        return PhysicsTests.Add<T>(go, c => { c.m_PoseB = b; setFields(c); });
     }
 
     static TAsset Asset<TAsset, TValue>(TValue value) where TAsset : PhysicsAssetBase<TValue>
@@ -447,7 +444,7 @@ public class PhysicsConstraintTests
     public void Slider_WithCustomPoseA_MakesSliderJointWithItsLimits()
     {
         var (a, b) = Poses();
-        var joint = Add<PhysicsConstraintSlider>(Make("Slider", Vector3.zero), c =>
+        var joint = PhysicsTests.Add<PhysicsConstraintSlider>(Make("Slider", Vector3.zero), c =>
         {
             c.m_Source = PhysicsConstraint.PoseSource.Custom;
             c.m_PoseA = a;

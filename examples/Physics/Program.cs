@@ -12,18 +12,7 @@ using UnityEngine.LowLevelPhysics2D;
 
 static partial class Program
 {
-    const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
     static readonly Assembly Part = typeof(PhysicsPose).Assembly;
-
-    static void Set(object target, string field, object value)
-    {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-        {
-            var info = type.GetField(field, AnyInstance | BindingFlags.DeclaredOnly);
-            if (info != null) { info.SetValue(target, value); return; }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
-    }
 
     // Scene objects are built inactive and woken once their fields are set, as a loaded scene is.
     static T Add<T>(GameObject go, Action<T> setFields = null) where T : Component
