@@ -111,10 +111,11 @@ static class Program
         // The settings panel with its rows.
         var panel = Make("SettingsPanel", canvas);
         var settingsMenu = panel.AddComponent<SettingsMenuController>();
-        string[] rows = { "lang", "safeMode", "masterVol", "musicVol", "sfxVol", "windowMode", "vsync" };
-        foreach (var row in rows)
+        var rows = new[] { ("lang", "SETTINGS_LANGUAGE"), ("safeMode", "SETTINGS_SAFE_MODE"), ("masterVol", "SETTINGS_MASTER_VOLUME"),
+                           ("musicVol", "SETTINGS_MUSIC_VOLUME"), ("sfxVol", "SETTINGS_SFX_VOLUME"), ("windowMode", "SETTINGS_WINDOW_MODE"), ("vsync", "SETTINGS_VSYNC") };
+        foreach (var (row, titleKey) in rows)
         {
-            var button = MakeButton(row + "Row", panel.transform, "SETTINGS_" + row.ToUpperInvariant());
+            var button = MakeButton(row + "Row", panel.transform, titleKey);
             button.gameObject.AddComponent<SettingRowInputForwarder>().controller = settingsMenu;
             button.gameObject.SetActive(true);
             Set(settingsMenu, row + "Button", button);
@@ -189,7 +190,8 @@ static class Program
         Console.WriteLine("\n== Settings menu");
         settingsButton.onClick.Invoke();
         Frames(2);
-        Console.WriteLine($"Opened: panel shown {panel.activeSelf}, selected {Selected()}");
+        Console.WriteLine($"Opened: panel shown {panel.activeSelf}, selected {Selected()}, rows: " +
+                          string.Join(" / ", rows.Select(r => panel.transform.Cast<Transform>().First(t => t.name == r.Item1 + "Row").GetComponentInChildren<TMP_Text>().text)));
         EventSystem.current.SetSelectedGameObject(((Button)typeof(SettingsMenuController).GetField("masterVolButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(settingsMenu)).gameObject);
         settingsMenu.OnClickMasterVolRow();
         Console.WriteLine($"Editing master volume: {settingsMenu.IsEditing}");
