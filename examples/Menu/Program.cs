@@ -191,7 +191,7 @@ static class Program
         settingsButton.onClick.Invoke();
         Frames(2);
         Console.WriteLine($"Opened: panel shown {panel.activeSelf}, selected {Selected()}, rows: " +
-                          string.Join(" / ", rows.Select(r => panel.transform.Cast<Transform>().First(t => t.name == r.Item1 + "Row").GetComponentInChildren<TMP_Text>().text)));
+                          string.Join(" / ", rows.Select(r => Child(panel, r.Item1 + "Row").GetComponentInChildren<TMP_Text>().text)));
         EventSystem.current.SetSelectedGameObject(((Button)typeof(SettingsMenuController).GetField("masterVolButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(settingsMenu)).gameObject);
         settingsMenu.OnClickMasterVolRow();
         Console.WriteLine($"Editing master volume: {settingsMenu.IsEditing}");
@@ -205,7 +205,7 @@ static class Program
         Console.WriteLine($"Down while editing: selected {Selected()}, editing {settingsMenu.IsEditing}");
         foreach (var row in new[] { "windowMode", "vsync", "lang", "safeMode", "musicVol", "sfxVol" })
         {
-            var rowObject = panel.transform.Cast<Transform>().First(t => t.name == row + "Row").gameObject;
+            var rowObject = Child(panel, row + "Row").gameObject;
             settingsMenu.BeginEditRow(rowObject);
             Frames(15);
             EventSystem.current.SendMove(MoveDirection.Right);
@@ -240,6 +240,7 @@ static class Program
 
     }
 
-    static string Label(GameObject panel, string row) =>
-        panel.transform.Cast<Transform>().First(t => t.name == row + "Value").GetComponent<TMP_Text>().text;
+    static Transform Child(GameObject panel, string name) => panel.transform.Cast<Transform>().First(t => t.name == name);
+
+    static string Label(GameObject panel, string row) => Child(panel, row + "Value").GetComponent<TMP_Text>().text;
 }
