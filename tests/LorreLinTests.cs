@@ -126,6 +126,15 @@ public class LorreLinTests : IDisposable
         Assert.True(cancelled);
         Assert.Equal("D", jump.GetBindingDisplayString(0));
 
+        // A rebind started while another listens cancels the first: its action is enabled again and its caller told.
+        var fire = asset.AddAction("Fire", "<Keyboard>/s");
+        cancelled = false;
+        rebind.StartRebinding(jump, 0, s => shown = s, () => cancelled = true);
+        rebind.StartRebinding(fire, 0, s => shown = s, null);
+        Assert.True(cancelled && jump.enabled && !fire.enabled);
+        Keyboard.current.escapeKey.Press();
+        Keyboard.current.escapeKey.Release();
+
         Restart(rebind);
         var fresh = ScriptableObject.CreateInstance<InputActionAsset>();
         var freshJump = fresh.AddAction("Jump", "<Keyboard>/w");

@@ -31,7 +31,7 @@ namespace LorreLin.Settings
         private const string RebindPrefsKey = "SB_Input_BindingOverrides";
 
         /// <summary>
-        /// The rebind currently listening for input, or null; kept so a new request can dispose it
+        /// The rebind currently listening for input, or null; kept so a new request can cancel it
         /// first, and cleared inside both completion callbacks.
         /// </summary>
         private InputActionRebindingExtensions.RebindingOperation activeRebindOp;
@@ -90,11 +90,12 @@ namespace LorreLin.Settings
         {
             if (action is null) return;
 
+            // Only one operation is kept; starting a new one cancels any that is still listening,
+            // so its action is re-enabled and its caller told before this action is disabled.
+            activeRebindOp?.Cancel();
+
             // Disable active action during interactive polling to prevent event path contamination
             action.Disable();
-
-            // Only one operation is kept; starting a new one discards any that is still listening.
-            activeRebindOp?.Dispose();
             
             activeRebindOp = action.PerformInteractiveRebinding(bindingIndex)
                 .WithCancelingThrough("<Keyboard>/escape")
@@ -103,7 +104,7 @@ namespace LorreLin.Settings
                 {
                     action.Enable();
                     // Disposing here and nulling the field keeps the next StartRebinding from
-                    // disposing the same operation again.
+                    // cancelling the same operation again.
                     operation.Dispose();
                     activeRebindOp = null;
                     

@@ -19,6 +19,13 @@ namespace LorreLin.UI.Menu
     {
         private MainMenuController controller;
 
+        /// <summary>
+        /// The menu whose first frames the startup guard counts from, and the frame it was first
+        /// met in; a menu scene loaded again brings a new controller and so a new start frame.
+        /// </summary>
+        private static MainMenuController s_GuardedMenu;
+        private static int s_MenuStartFrame;
+
         private void Awake()
         {
             controller = GetComponentInParent<MainMenuController>();
@@ -26,6 +33,11 @@ namespace LorreLin.UI.Menu
             {
                 // Fall back to searching the scene if not found in parents
                 controller = FindAnyObjectByType<MainMenuController>();
+            }
+            if (controller != s_GuardedMenu)
+            {
+                s_GuardedMenu = controller;
+                s_MenuStartFrame = Time.frameCount;
             }
         }
 
@@ -51,8 +63,8 @@ namespace LorreLin.UI.Menu
         /// </summary>
         public void OnSelect(BaseEventData eventData)
         {
-            // Startup selection guard: skip the first 2 frames to prevent SFX on initial selection
-            if (Time.frameCount <= 2) return;
+            // Startup selection guard: skip the first 2 frames of the menu to prevent SFX on initial selection
+            if (Time.frameCount <= s_MenuStartFrame + 2) return;
 
             // SFX plays when navigating via keyboard/gamepad or hovering mouse
             if (controller == null)
@@ -63,9 +75,6 @@ namespace LorreLin.UI.Menu
             }
             if (controller != null)
             {
-                // Time.frameCount counts from application start, not from scene load, so the
-                // two-frame guard above only silences selections right at launch; after a later
-                // scene load, every selection plays the sound.
                 controller.PlayHoverSound();
             }
         }
