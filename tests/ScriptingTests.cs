@@ -161,24 +161,27 @@ public unsafe class ScriptingTests
     }
 
     [Fact]
-    public void ObjectTransfer_CopiesEachRootIntoTheReloadedObjectOfItsInstanceId()
+    public void ObjectTransfer_CopiesEachRootIntoTheDestinationRootAtItsIndex()
     {
         var transfer = ObjectTransferInterop.create_codereload_object_transfer();
-        var destination = new Pet();
+        var (destination, other) = (new Pet(), new Pet());
         var source = H(new Cat { Name = "Tom" });
         var roots = stackalloc ObjectTransferInterop.ObjectTransferRoot[2];
         roots[1] = new ObjectTransferInterop.ObjectTransferRoot { InstanceId = 9, InstanceGcHandle = source };
         ObjectTransferInterop.register_transfer_roots(transfer, (nint)roots, 2);
-        ObjectTransferInterop.transfer(transfer, H(new CodeReloadContext(new Dictionary<ulong, object> { [9] = destination })), 0, 2);
+        var destinations = stackalloc ObjectTransferInterop.ObjectTransferRoot[2];
+        destinations[0] = new ObjectTransferInterop.ObjectTransferRoot { InstanceId = 8, InstanceGcHandle = H(other) };
+        destinations[1] = new ObjectTransferInterop.ObjectTransferRoot { InstanceId = 9, InstanceGcHandle = H(destination) };
+        ObjectTransferInterop.transfer(transfer, H(new CodeReloadContext()), (nint)destinations, 2);
         ObjectTransferInterop.destroy_codereload_object_transfer(transfer);
-        Assert.Equal("Tom", destination.Name);
+        Assert.Equal(("Tom", null), (destination.Name, other.Name));
     }
 
     [Fact]
     public void ObjectTransfer_ErrorPathsThrowAsWritten()
     {
         var transfer = ObjectTransferInterop.create_codereload_object_transfer();
-        var context = H(new CodeReloadContext(new Dictionary<ulong, object>()));
+        var context = H(new CodeReloadContext());
         Assert.Throws<ArgumentNullException>(() => ObjectTransferInterop.register_transfer_roots(0, 0, 0));
         Assert.Throws<ArgumentException>(() => ObjectTransferInterop.destroy_codereload_object_transfer(context));
         Assert.Throws<InvalidOperationException>(() => ObjectTransferInterop.transfer(transfer, context, 0, 0));

@@ -173,17 +173,21 @@ static unsafe class Program
         warmup.DiscardPending();
 
         var transfer = ObjectTransferInterop.create_codereload_object_transfer();
-        var reload = H(new CodeReloadContext(new Dictionary<ulong, object> { [7] = destination }));
+        var reload = H(new CodeReloadContext());
         Try("transfer before register", () => ObjectTransferInterop.transfer(transfer, reload, 0, 2));
         var roots = stackalloc ObjectTransferInterop.ObjectTransferRoot[2];
         roots[0] = new ObjectTransferInterop.ObjectTransferRoot { InstanceId = 7, InstanceGcHandle = settings };
         ObjectTransferInterop.register_transfer_roots(transfer, (nint)roots, 2);
         Try("transfer with 1 destination for 2 roots", () => ObjectTransferInterop.transfer(transfer, reload, 0, 1));
-        Try("transfer", () => ObjectTransferInterop.transfer(transfer, reload, 0, 2));
+        var destinations = stackalloc ObjectTransferInterop.ObjectTransferRoot[2];
+        destinations[0] = new ObjectTransferInterop.ObjectTransferRoot { InstanceId = 7, InstanceGcHandle = H(destination) };
+        var destinationsPointer = (nint)destinations;
+        Try("transfer", () => ObjectTransferInterop.transfer(transfer, reload, destinationsPointer, 2));
         Console.WriteLine($"MasterVolume after transfer: {destination.GetType().GetProperty("MasterVolume").GetValue(destination)} (in {System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(destination.GetType().Assembly).Name})");
         Try("destroy a zero handle", () => ObjectTransferInterop.destroy_codereload_object_transfer(0));
         Try("destroy", () => ObjectTransferInterop.destroy_codereload_object_transfer(transfer));
         GCHandle.FromIntPtr(reload).Free();
+        GCHandle.FromIntPtr(destinations[0].InstanceGcHandle).Free();
         GCHandle.FromIntPtr(settings).Free();
         s_KeptFromReload = destination;
         return new WeakReference<UnityAssemblyLoadContextWrapper>(context);

@@ -1,7 +1,7 @@
 /*
  * Implements ICurrentAssemblyLoadContext on top of the runtime's contextual reflection context,
- * treating a null context as UnityAssemblyLoadContextWrapper.Default. Loads from a path or a
- * stream, and AssemblyResolve subscriptions, go through
+ * treating a null context, or Default's own, as UnityAssemblyLoadContextWrapper.Default. Loads
+ * from a path or a stream, and AssemblyResolve subscriptions, go through
  * TryGetCurrentUnityAssemblyLoadContextWrapper to reach the wrapper that owns the current context.
  * When the current context is some other AssemblyLoadContext, loads log an error and then use that
  * context anyway, while event add and remove do nothing. GetLoadedAssemblies walks from the
@@ -140,14 +140,16 @@ namespace Unity.Private.Scripting.AssemblyLoader
         }
 
         /// <summary>
-        /// Maps null to Default and an inner context to its wrapper, both returning true; any other
-        /// context, including a plain AssemblyLoadContext, gives null and false.
+        /// Maps null and Default's own context to Default, and an inner context to its wrapper, all
+        /// returning true; any other context, including a plain AssemblyLoadContext, gives null and
+        /// false.
         /// </summary>
         internal static bool TryGetCurrentUnityAssemblyLoadContextWrapper(out UnityAssemblyLoadContextWrapper unityAssemblyLoadContextWrapper)
         {
             switch (AssemblyLoadContext.CurrentContextualReflectionContext)
             {
                 case null:
+                case var current when current == UnityAssemblyLoadContextWrapper.Default.UnderlyingAssemblyLoadContext:
                 {
                     unityAssemblyLoadContextWrapper = UnityAssemblyLoadContextWrapper.Default;
                     return true;

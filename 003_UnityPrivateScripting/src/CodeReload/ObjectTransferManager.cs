@@ -1,7 +1,7 @@
 /*
  * Carries managed object state across a code reload. Before the reload the host registers the
  * source roots, the objects of the old code with their instance ids; after it, Transfer copies each
- * root's fields, by name, into the object that the reload context gives for the same instance id.
+ * root's fields, by name, into the destination object at the same index.
  * A field whose value the new field type cannot hold keeps the value it has.
  */
 using System;
@@ -24,11 +24,13 @@ namespace Unity.Private.Scripting.CodeReload
             TransferRoots = transferRoots;
         }
 
-        public void Transfer(CodeReloadContext codeReloadContext)
+        public void Transfer(CodeReloadContext codeReloadContext, List<object> destinations)
         {
-            foreach (var root in TransferRoots)
+            for (var i = 0; i < TransferRoots.Count; i++)
             {
-                if (root == null || !codeReloadContext.TryGetDestination(root.InstanceId, out var destination))
+                var root = TransferRoots[i];
+                var destination = destinations[i];
+                if (root == null || destination == null)
                     continue;
 
                 for (var type = destination.GetType(); type != null; type = type.BaseType)

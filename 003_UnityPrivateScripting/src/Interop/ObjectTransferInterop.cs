@@ -2,7 +2,8 @@
  * Lets native code drive the transfer of managed object state across a code reload. The host
  * creates an ObjectTransferManager and holds it through a GCHandle, registers the source roots
  * before the reload, calls transfer with the reload context afterwards, and finally destroys the
- * handle. transfer depends on register_transfer_roots having run with the same root count. Every
+ * handle. transfer depends on register_transfer_roots having run with the same root count, and
+ * copies each source root into the destination root at the same index. Every
  * entry point validates its handles and throws on bad input; the cdecl wrappers log that as fatal
  * and rethrow.
  */
@@ -91,9 +92,17 @@ namespace Unity.Private.Scripting.Interop
             if (objectTransferManager.TransferRoots.Count != destObjectTransferRootsLength) throw new ArgumentOutOfRangeException(nameof(destObjectTransferRootsLength), "Length of object destObjectTransferRoots is different from the length at assignment in register_transfer_roots");
 
             // The reload context is resolved only after the manager checks pass, then handed to
-            // the manager, which performs the transfer.
+            // the manager with the destination roots, which performs the transfer.
             var codeReloadContext = GetInstanceFromIntPtr<CodeReloadContext>(nameof(managedCodeReloadContextHandle), managedCodeReloadContextHandle);
-            objectTransferManager.Transfer(codeReloadContext);
+            // The destination slots are read as register_transfer_roots reads the sources, an
+            // empty slot giving a null placeholder, so destination i receives source root i.
+            var destinationRoots = new List<object>(destObjectTransferRootsLength);
+            for (int i = 0; i < destObjectTransferRootsLength; i++)
+            {
+                var destinationRoot = (ObjectTransferRoot*)destObjectTransferRoots + i;
+                destinationRoots.Add(destinationRoot->InstanceGcHandle == nint.Zero ? null : GCHandle.FromIntPtr(destinationRoot->InstanceGcHandle).Target);
+            }
+            objectTransferManager.Transfer(codeReloadContext, destinationRoots);
         }
 
         /// <summary>
