@@ -199,6 +199,15 @@ public class PhysicsAreaTests : IDisposable
     }
 
     [Fact]
+    public void AreaOnItsPosesObject_RebuildsWhenOnlyTheObjectIsScaled()
+    {
+        var circle = Area<PhysicsAreaCircle>(a => a.m_Geometry = new CircleGeometry { radius = 0.5f });
+        circle.transform.localScale = new Vector3(2f, 2f, 1f);
+        EngineLoop.Run(2);
+        Assert.Equal(1f, Assert.Single(circle).circleGeometry.radius, 3);
+    }
+
+    [Fact]
     public void PathArea_MakesOneChainSegmentPerEdge()
     {
         var path = Area<PhysicsAreaPath>(a => a.m_Geometry = new PathGeometry { vertices = new Vector2[] { new(0f, 0f), new(1f, 1f), new(2f, 0f) } });

@@ -617,16 +617,17 @@ namespace Unity.U2D.Physics
             // Notify the composite before the rebuild is requested.
             RaiseContributionChanged();
 
-            // When the pose is provided by this area's own game object, only a rotation or
-            // translation requires a rebuild, unless the area rebuilds on its own transform moving.
+            // When the pose is provided by this area's own game object, only a rotation,
+            // translation or scale requires a rebuild, unless the area rebuilds on its own
+            // transform moving; the body carries no scale, so a scaled object needs new shapes.
             if (!rebuildOnOwnTransformMove
                 && resolvedPose != null
                 && resolvedPose.gameObject == gameObject
-                && (transformChangeEvent.changeReason & (PhysicsWorld.TransformChangeReason.Rotation | PhysicsWorld.TransformChangeReason.Translation)) == 0)
+                && (transformChangeEvent.changeReason & (PhysicsWorld.TransformChangeReason.Rotation | PhysicsWorld.TransformChangeReason.Translation | PhysicsWorld.TransformChangeReason.Scale)) == 0)
             {
-                // Example: a Scale-only change on an area whose pose lives on its own game object
-                // ends here after notifying the composite, while Scale together with Translation
-                // continues to the rebuild request.
+                // Example: a CustomSpace-only change on an area whose pose lives on its own game
+                // object ends here after notifying the composite, while a Scale-only change, or
+                // CustomSpace together with Translation, continues to the rebuild request.
                 return;
             }
 
