@@ -676,7 +676,7 @@ namespace LorreLin.UI.Menu
         public void OnClickWindowModeRow() => ToggleEditRow(windowModeButton != null ? windowModeButton.gameObject : null);
         public void OnClickVSyncRow() => ToggleEditRow(vsyncButton != null ? vsyncButton.gameObject : null);
 
-        // --- Lifted Directional Click Handlers ---
+        // --- Directional Click Handlers ---
         public void OnClickCycleLanguage()
         {
             // Language changes are made only when LocalizationManager is present. The refresh is
