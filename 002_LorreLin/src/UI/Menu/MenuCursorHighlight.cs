@@ -18,7 +18,7 @@ namespace LorreLin.UI.Menu
 {
     /// <summary>
     /// A magnetic, fluid selection highlight for native Unity UI menus anchored to specific menu items.
-    /// Replaces static color transitions with dynamic bounding-box tracking and smooth smoothed interpolation.
+    /// Replaces static color transitions with dynamic bounding-box tracking and smooth interpolation.
     /// </summary>
     [RequireComponent(typeof(RectTransform))]
     public class MenuCursorHighlight : MonoBehaviour
