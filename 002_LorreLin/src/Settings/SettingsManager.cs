@@ -232,9 +232,8 @@ namespace LorreLin.Settings
             reducedFlashing = false;
             PlayerPrefs.DeleteKey(KeyFirstRun);
             PlayerPrefs.DeleteKey(KeyReducedFlash);
-            // This is the key LocalizationManager reads its saved language from, and 0 is
-            // English's value in its Language enum.
-            PlayerPrefs.SetInt("SB_SelectedLanguage", 0); // Reset to English
+            // This is the key LocalizationManager reads its saved language from.
+            PlayerPrefs.SetInt("SB_SelectedLanguage", (int)Localization.Language.English); // Reset to English
             PlayerPrefs.Save();
         }
     }
