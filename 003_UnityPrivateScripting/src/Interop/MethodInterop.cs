@@ -98,8 +98,8 @@ namespace Unity.Private.Scripting.Interop
             // says nothing about its declaring type's instantiation.
             var type = klass.TypeFromHandleIntPtr();
             var methodInfo = method.MethodInfoFromHandleIntPtr(klass);
-            var skipBecauseSpecified = !type.IsGenericTypeDefinition && type.IsGenericType;
-            return methodInfo.IsConstructedGenericMethod || skipBecauseSpecified;
+            var isClosedGenericType = !type.IsGenericTypeDefinition && type.IsGenericType;
+            return methodInfo.IsConstructedGenericMethod || isClosedGenericType;
         }
 
         /// <summary>
