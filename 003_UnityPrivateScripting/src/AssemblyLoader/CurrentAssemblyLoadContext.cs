@@ -39,8 +39,7 @@ namespace Unity.Private.Scripting.AssemblyLoader
 
             // A null contextual reflection context means no context was entered, so the walk
             // starts at the Default wrapper's underlying context.
-            var currentContextualReflectionContext = AssemblyLoadContext.CurrentContextualReflectionContext == null ? UnityAssemblyLoadContextWrapper.Default.UnderlyingAssemblyLoadContext : AssemblyLoadContext.CurrentContextualReflectionContext;
-            object context = currentContextualReflectionContext;
+            object context = AssemblyLoadContext.CurrentContextualReflectionContext == null ? UnityAssemblyLoadContextWrapper.Default.UnderlyingAssemblyLoadContext : AssemblyLoadContext.CurrentContextualReflectionContext;
             // Example: an inner context of wrapper A, whose ParentContext is wrapper B, whose
             // ParentContext is Default's underlying context, yields A's assemblies, then B's, then
             // Default's. The result lists the nearest context first and keeps duplicates.
