@@ -185,7 +185,7 @@ namespace Unity.U2D.Physics
     /// Shared base class for physics components that generate one or more native shapes.
     /// </summary>
     [ExecuteAlways]
-    [DefaultExecutionOrder(-9995)]
+    [DefaultExecutionOrder(PhysicsExecutionOrder.Area)]
     public abstract class PhysicsArea : PhysicsPoseProvider, PhysicsCallbacks.ITransformChangedCallback, PhysicsCallbacks.IContactCallback, PhysicsCallbacks.ITriggerCallback, IPhysicsSelectable, IEnumerable<PhysicsShape>, IEnumerable
     {
         // Serialized field names of the geometry and geometry asset held by derived areas.
