@@ -1229,20 +1229,20 @@ namespace Unity.U2D.Physics
 
             // A custom plane is mapped back through the world's custom-space transform and then
             // treated as the XY plane.
-            var tt = world.transformPlaneCustom;
+            var customPlane = world.transformPlaneCustom;
             // For CarrierYZ both plane matrices are multiplied by the custom space's fromCustom
             // matrix, and the remaining math runs as XY.
             if (plane == PhysicsWorld.TransformPlane.CarrierYZ)
             {
-                Matrix4x4 toWorldSpace = tt.fromCustom;
+                Matrix4x4 toWorldSpace = customPlane.fromCustom;
                 anchorPlane = toWorldSpace * anchorPlane;
                 localPlane = toWorldSpace * localPlane;
                 plane = PhysicsWorld.TransformPlane.XY;
             }
 
-            // tt is passed by reference along with the possibly rewritten plane, and the result is
-            // written into relative, which starts as identity.
-            return PhysicsMath.TryGetRelativeMatrix2D(ref anchorPlane, ref localPlane, plane, ref tt, ref relative);
+            // customPlane is passed by reference along with the possibly rewritten plane, and the
+            // result is written into relative, which starts as identity.
+            return PhysicsMath.TryGetRelativeMatrix2D(ref anchorPlane, ref localPlane, plane, ref customPlane, ref relative);
         }
 
         // Each transform's matrix for the world's transform plane. Returns false when the lossy scale
