@@ -946,7 +946,7 @@ namespace Unity.U2D.Physics
         }
 
         /// <summary>
-        /// Poses and assets subscribed during the last build, kept so UpdateWatchedAreas can
+        /// Poses and assets subscribed during the last build, kept so UpdateWatchedPosesAndAssets can
         /// unsubscribe exactly those.
         /// </summary>
         private readonly List<PhysicsPose> m_WatchedPoses = new List<PhysicsPose>();
@@ -1096,7 +1096,7 @@ namespace Unity.U2D.Physics
 
             // Subscriptions are refreshed before the validity test, so a composite that builds
             // nothing still rebuilds when a watched asset or pose changes.
-            UpdateWatchedAreas(geo);
+            UpdateWatchedPosesAndAssets(geo);
             if (geo == null || !geo.isValid)
                 return;
 
@@ -1207,7 +1207,7 @@ namespace Unity.U2D.Physics
         /// with null on disable to unsubscribe only. Destroyed poses and assets are skipped when
         /// unsubscribing.
         /// </summary>
-        private void UpdateWatchedAreas(CompositeGeometry geo)
+        private void UpdateWatchedPosesAndAssets(CompositeGeometry geo)
         {
             for (int i = 0; i < m_WatchedPoses.Count; ++i)
             {
@@ -1293,7 +1293,7 @@ namespace Unity.U2D.Physics
         /// </summary>
         protected override void OnAreaDisable()
         {
-            UpdateWatchedAreas(null);
+            UpdateWatchedPosesAndAssets(null);
         }
 
         /// <summary>
