@@ -138,22 +138,14 @@ namespace Unity.U2D.Physics
             {
                 NativeArray<PolygonGeometry> polygons = default;
                 var contours = GetContourGroup(sprite);
-                // Receives the rejected count from CreatePolygons; the using block disposes it after
-                // the value is read.
-                var rejectedCount = new NativeReference<int>(0, Allocator.TempJob);
-                using (rejectedCount)
+                rejectedGeometryCount = 0;
+                // Missing or invalid contours leave polygons uncreated, and that empty result
+                // is cached too, so no rebuild is attempted until invalidation.
+                if (contours != null && contours.isValid)
                 {
-                    // Missing or invalid contours leave polygons uncreated, and that empty result
-                    // is cached too, so no rebuild is attempted until invalidation.
-                    if (contours != null && contours.isValid)
-                    {
-                        // Persistent allocation because the array outlives this call and stays
-                        // owned by the cache until Invalidate or ClearAll.
-                        polygons = contours.CreatePolygons(PhysicsTransform.identity, maxPolygonVertices, useDelaunay, out var rejected, Allocator.Persistent);
-                        rejectedCount.Value = rejected;
-                    }
-
-                    rejectedGeometryCount = rejectedCount.Value;
+                    // Persistent allocation because the array outlives this call and stays
+                    // owned by the cache until Invalidate or ClearAll.
+                    polygons = contours.CreatePolygons(PhysicsTransform.identity, maxPolygonVertices, useDelaunay, out rejectedGeometryCount, Allocator.Persistent);
                 }
 
                 entry = new PolygonEntry(polygons, rejectedGeometryCount);
