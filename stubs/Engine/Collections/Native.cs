@@ -63,17 +63,6 @@ namespace Unity.Collections
         public bool Add(T item) => m_Items.Add(item);
         public void Dispose() => m_Items = null;
     }
-
-    public struct NativeReference<T> : IDisposable where T : unmanaged
-    {
-        T[] m_Value;
-
-        public NativeReference(T value, Allocator allocator) { m_Value = new[] { value }; }
-
-        public T Value { get => m_Value[0]; set => m_Value[0] = value; }
-        public bool IsCreated => m_Value != null;
-        public void Dispose() => m_Value = null;
-    }
 }
 
 namespace Unity.Profiling
