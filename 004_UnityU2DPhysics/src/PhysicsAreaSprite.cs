@@ -277,7 +277,7 @@ namespace Unity.U2D.Physics
                         return null;
 
                     return spriteRenderer.sprite;
-                    case SpriteSourceType.Custom:
+                case SpriteSourceType.Custom:
                     return sprite;
             }
 
