@@ -25,7 +25,7 @@ namespace Unity.U2D.Physics
     /// When using events, the <see cref="PhysicsCallbacks.IJointThresholdCallback"/> callback target is bypassed.
     /// </remarks>
     [ExecuteAlways]
-    [DefaultExecutionOrder(-9993)]
+    [DefaultExecutionOrder(PhysicsExecutionOrder.Constraint)]
     public abstract class PhysicsConstraint : MonoBehaviour, PhysicsCallbacks.IJointThresholdCallback, IPhysicsSelectable, IPhysicsRebuildable
     {
         /// <summary>

@@ -18,7 +18,7 @@ using UnityEngine;
 namespace Unity.U2D.Physics
 {
     [DisallowMultipleComponent, ExecuteAlways]
-    [DefaultExecutionOrder(-9997)]
+    [DefaultExecutionOrder(PhysicsExecutionOrder.Pose)]
     [AddComponentMenu("Physics 2D (Core)/Physics Pose", 20)]
     [PhysicsCustomProperties]
     public sealed partial class PhysicsPose : PhysicsWorldProvider, PhysicsCallbacks.ITransformChangedCallback, PhysicsCallbacks.IBodyUpdateCallback, IPhysicsSelectable

@@ -12,7 +12,7 @@ namespace Unity.U2D.Physics
     [AddComponentMenu("Physics 2D (Core)/Physics Simulation", 10)]
     [DisallowMultipleComponent]
     [ExecuteAlways]
-    [DefaultExecutionOrder(-10000 + 1)]
+    [DefaultExecutionOrder(PhysicsExecutionOrder.Simulation)]
     [PhysicsCustomProperties]
     public sealed class PhysicsSimulation : MonoBehaviour, IPhysicsRebuildable, PhysicsCallbacks.ITransformChangedCallback
     {
