@@ -16,7 +16,7 @@ using UnityEngine.Serialization;
 
 internal static partial class Unity__U2D__Physics__SFR
 {
-    // Called at the end of Register; nothing in the part says what they do, so they have no body.
+    // Called at the end of Register; with no implementing declaration, the calls compile to nothing.
     static partial void FIcx7();
     static partial void FI9Hu();
     static partial void FLnvX();
